@@ -54,7 +54,7 @@ namespace bnNETUglDownloadService
             });
         }
 
-        static IContainer BuildContainer()
+        internal static IContainer BuildContainer()
         {
             var c = new ContainerBuilder();
             // ServiceControl and DownloadSettings are single instances, so the appSettings are
