@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Specialized;
 using System.Configuration;
-using Alvedor.bnNETServiceBasics.Service.Contracts;
 using Alvedor.bnNETServiceBasics.Settings.Contracts;
 
 namespace Alvedor.bnNETServiceBasics.Settings.Contracts
@@ -34,15 +33,7 @@ namespace Alvedor.bnNETServiceBasics.Service.Contracts
     /// <summary>
     /// Ob die Mandantenwahl aus bnWin verboten ist, der Service also jeden Mandanten selbst nennt
     /// </summary>
-    public interface IBnWinMandantConfiguration
-    {
-        bool Vorbidden { get; }
-    }
-}
-
-namespace Alvedor.bnNETServiceBasics.Settings
-{
-    public class BnWinMandantConfiguration : IBnWinMandantConfiguration
+    public class BnWinMandantConfiguration
     {
         public BnWinMandantConfiguration(bool vorbidden)
         {
@@ -51,7 +42,10 @@ namespace Alvedor.bnNETServiceBasics.Settings
 
         public bool Vorbidden { get; }
     }
+}
 
+namespace Alvedor.bnNETServiceBasics.Settings
+{
     internal class ServiceBasicsSettings : IWindowsServiceSettings, IBasicServiceSettings
     {
         public ServiceBasicsSettings(string sectionName)

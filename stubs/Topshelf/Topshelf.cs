@@ -57,7 +57,7 @@ namespace Topshelf
         private Func<HostControl, bool> _start;
         private Func<HostControl, bool> _stop;
         internal ILifetimeScope Container;
-        internal Logger Log = LogManager.GetLogger("Topshelf");
+        internal Logger Log;
         internal string ServiceName, DisplayName, Description, Account, StartMode;
         internal int RestartDelayInMinutes;
         internal bool Shutdown;
