@@ -30,7 +30,6 @@ namespace ALVEDOR.Schnittstellen.FTP.bnNETUglFtpConnect.Core.Connectors
             _bnWinBenutzer = bnWinBenutzer;
             _bnWinEigeneGrunddaten = bnWinEigeneGrunddaten;
             _mandant = mandant;
-            _uglAccounts.Clear();
         }
 
         /// <summary>
