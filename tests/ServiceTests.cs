@@ -44,11 +44,13 @@ namespace bnNETUglDownloadService.Tests
             Assert.True(SpinWait.SpinUntil(() => scheduler.IsShutdown, 5000));
         }
 
-        [Fact]
-        public void UnparsableNumbersFallBackTo30AndEmptyExclusionsAreDropped()
+        [Theory]
+        [InlineData("abc")]
+        [InlineData("0")]
+        public void UnparsableOrNonPositiveNumbersFallBackTo30AndEmptyExclusionsAreDropped(string number)
         {
-            Configure("appSettings", "CyclicDownloadIntervalInMinutes", "abc");
-            Configure("appSettings", "DbLogMaxDays", "abc");
+            Configure("appSettings", "CyclicDownloadIntervalInMinutes", number);
+            Configure("appSettings", "DbLogMaxDays", number);
             Configure("appSettings", "ExcludeMandantsFromDownload", "A;;B;");
 
             var settings = Program.BuildContainer().Resolve<DownloadSettings>();

@@ -71,7 +71,17 @@ namespace bnNETUglDownloadService.Services
 
                 // Initialize must run before the other connector calls, as it binds the connector
                 // to this mandant.
-                _uglFtpConnectWrapper.Initialize(_basicServiceSettings.BnWinPath.Value, _basicServiceSettings.BnWinBenutzer.Value, _basicServiceSettings.BnWinEigeneGrunddaten, mandant);
+                // If it fails, this mandant is skipped and the next one is run.
+                try
+                {
+                    _uglFtpConnectWrapper.Initialize(_basicServiceSettings.BnWinPath.Value, _basicServiceSettings.BnWinBenutzer.Value, _basicServiceSettings.BnWinEigeneGrunddaten, mandant);
+                }
+                catch (Exception e)
+                {
+                    _logger.LogError(e, $"Initialisierung fehlgeschlagen! bnWin: {_basicServiceSettings.BnWinPath.Value}, Benutzer '{_basicServiceSettings.BnWinBenutzer.Value}', mandant: '{mandant}'");
+                    _basisWrapper.ResetLoginInfo();
+                    return;
+                }
 
                 // Log cleanup failing is logged but does not stop the downloads for this mandant.
                 try

@@ -49,14 +49,13 @@ namespace bnNETUglDownloadService.Settings
         {
             try
             {
-                // The property is still 0 on first read, so the config value is always loaded
-                // here; a missing key gives 0 through Convert.ToInt32(null), not the fallback.
+                // A missing key gives 0 through Convert.ToInt32(null); 0 or less falls back to 30.
+                DbLogMaxDays = Convert.ToInt32(ConfigurationManager.AppSettings["DbLogMaxDays"]);
                 if (!(DbLogMaxDays > 0))
-                    DbLogMaxDays = Convert.ToInt32(ConfigurationManager.AppSettings["DbLogMaxDays"]);
+                    DbLogMaxDays = 30;
             }
             catch (Exception e)
             {
-                // Fallback of 30 days applies only when the value cannot be converted, e.g. "abc".
                 DbLogMaxDays = 30;
                 _logger.LogError(e, e.ToString());
             }
@@ -68,13 +67,12 @@ namespace bnNETUglDownloadService.Settings
         {
             try
             {
+                CyclicDownloadIntervalInMinutes = Convert.ToInt32(ConfigurationManager.AppSettings["CyclicDownloadIntervalInMinutes"]);
                 if (!(CyclicDownloadIntervalInMinutes > 0))
-                    CyclicDownloadIntervalInMinutes = Convert.ToInt32(ConfigurationManager.AppSettings["CyclicDownloadIntervalInMinutes"]);
+                    CyclicDownloadIntervalInMinutes = 30;
             }
             catch (Exception e)
             {
-                // A value of 0 or a negative number passes through unchanged and reaches the
-                // Quartz trigger as the interval.
                 CyclicDownloadIntervalInMinutes = 30;
                 _logger.LogError(e, e.ToString());
             }
