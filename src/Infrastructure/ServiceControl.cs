@@ -41,7 +41,7 @@ namespace bnNETUglDownloadService.Infrastructure
             _logger.LogInfo("Erstelle Download-Job und Trigger");
             // define the job and ties it to our DownloadJob class
             var job = JobBuilder.Create<DownloadJob>()
-                .WithIdentity("DownloadJob", "AlvedorUglDownloadService")
+                .WithIdentity("DownloadJob", TextKonstanten.ProgramName)
                 .Build();
             
             // First run 5 seconds after start, then every CyclicDownloadIntervalInMinutes, e.g. 30
@@ -57,7 +57,7 @@ namespace bnNETUglDownloadService.Infrastructure
             // starts, so no trigger fires against a half-configured scheduler.
             _sched.ScheduleJob(job, trigger).GetAwaiter().GetResult();
 
-            _updateServiceControl.ScheduleAsync(_sched, "AlvedorUglDownloadService").GetAwaiter().GetResult();
+            _updateServiceControl.ScheduleAsync(_sched, TextKonstanten.ProgramName).GetAwaiter().GetResult();
 
             _sched.Start().GetAwaiter().GetResult();
             return true;
