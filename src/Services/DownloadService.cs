@@ -33,7 +33,7 @@ namespace bnNETUglDownloadService.Services
 
         public void HandleOldLogsAndStartDownloads()
         {
-            _logger.LogTrace($"DownloadService.HandleOldLogsAndStartDownloads()");
+            _logger.LogTrace("DownloadService.HandleOldLogsAndStartDownloads()");
 
             // Each entry's firmenKuerzel is used as the mandant key for one full download cycle.
             var mandants = _mandantsDatabaseAdapter.LoadMandants().ToList();
@@ -42,9 +42,9 @@ namespace bnNETUglDownloadService.Services
             {
                 _logger.LogDebug($"{mandants.Count} Mandanten gefunden");
 
-                foreach (var mandantsKuerzel in mandants)
+                foreach (var mandant in mandants)
                 {
-                    this.HandleOldLogsAndStartDownloadsFor(mandantsKuerzel.firmenKuerzel);
+                    HandleOldLogsAndStartDownloadsFor(mandant.firmenKuerzel);
                 }
             }
             else

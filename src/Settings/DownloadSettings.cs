@@ -39,7 +39,7 @@ namespace bnNETUglDownloadService.Settings
 
         private void Initialize()
         {
-            _logger.LogTrace($"DownloadSettings.Initialize()");
+            _logger.LogTrace("DownloadSettings.Initialize()");
             HandleDownloadInterval();
             HandleOldLogRemoval();
             HandleExcludeMandants();
@@ -84,11 +84,9 @@ namespace bnNETUglDownloadService.Settings
         {
             try
             {
-                var getExcludeMandantsFromDownload = ConfigurationManager.AppSettings["ExcludeMandantsFromDownload"];
-
                 // "A;;B;" becomes ["A","B"]; a missing key leaves the array null, which means no
                 // exclusions.
-                ExcludeMandantsFromDownload = getExcludeMandantsFromDownload?.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
+                ExcludeMandantsFromDownload = ConfigurationManager.AppSettings["ExcludeMandantsFromDownload"]?.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
 
                 if (ExcludeMandantsFromDownload != null && ExcludeMandantsFromDownload.Any())
                     _logger.LogInfo("Fuer Mandanten '" + String.Join("' & '", ExcludeMandantsFromDownload) + "' findet kein Download statt.");
@@ -102,7 +100,7 @@ namespace bnNETUglDownloadService.Settings
             // Reached with an empty array only when the setting exists but holds nothing but
             // separators.
             if(ExcludeMandantsFromDownload != null && !ExcludeMandantsFromDownload.Any())
-                _logger.LogInfo($"Keine Mandanten zum ausschliessen konfiguriert.");
+                _logger.LogInfo("Keine Mandanten zum ausschliessen konfiguriert.");
         }
 
     }
